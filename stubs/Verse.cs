@@ -245,7 +245,6 @@ namespace Verse
     public class Pawn
     {
         private readonly string name;
-        private bool destroyed;
         public readonly Pawn_HealthTracker health;
 
         public Pawn(string name, Vector3 position, Faction faction)
@@ -259,10 +258,10 @@ namespace Verse
         public string LabelShort => name;
         public Vector3 DrawPos { get; set; }
         public Faction Faction { get; }
-        public bool Destroyed => destroyed;
-        public bool Spawned => !destroyed;
+        public bool Destroyed { get; private set; }
+        public bool Spawned => !Destroyed;
 
-        public void Destroy() => destroyed = true;
+        public void Destroy() => Destroyed = true;
 
         public void TakeDamage(float amount)
         {

@@ -29,7 +29,7 @@ namespace FollowCamHost
             LoadedModManager.RunningMods.Add(content);
             List<Type> types = Directory.GetFiles(Path.Combine(modFolder, "Assemblies"), "*.dll")
                 .SelectMany(path => Assembly.LoadFrom(path).GetTypes())
-                .Where(type => !type.IsAbstract || type.IsSealed)
+                .Where(type => !type.IsAbstract || type.IsSealed) // concrete classes and static classes
                 .ToList();
 
             mods = Create<Mod>(types, content);
