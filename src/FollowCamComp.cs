@@ -24,8 +24,9 @@ namespace FollowCam
         public Pawn FollowedPawn;
 
         /// <summary>
-        /// Next game tick at which time-based mode may move the camera; it starts at 0, so the
-        /// first check moves the camera at once.
+        /// Next game tick at which time-based mode may move the camera; it starts at 0 and goes
+        /// back to 0 when a follow starts or stops, so each follow's first check moves the camera
+        /// at once.
         /// </summary>
         private int nextUpdateTick;
         private int temporaryFollowEndTick;
@@ -92,6 +93,7 @@ namespace FollowCam
 
             FollowedPawn = pawn;
             temporaryThreatFollow = true;
+            nextUpdateTick = 0;
 
             // Seconds become ticks at 60 per second, so the default of 10 s ends the follow 600
             // ticks after it starts.
@@ -111,6 +113,7 @@ namespace FollowCam
             FollowedPawn = null;
             // Also resets the threat flag, so a stopped follow has no expiry left pending.
             temporaryThreatFollow = false;
+            nextUpdateTick = 0;
         }
 
         /// <summary>

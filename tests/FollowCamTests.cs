@@ -226,6 +226,10 @@ namespace FollowCam.Tests
 
             Assert.Contains("Camera at (10.0, 0.0, 20.0)", Run("tick 299", "camera"));
             Assert.Contains("Camera at (30.0, 0.0, 30.0)", Run("tick", "camera"));
+
+            // A threat follow, and a follow started after a stop, each move the camera at once.
+            Assert.Contains("Camera at (0.0, 0.0, 0.0)", Run("damage Bob 10", "tick", "camera"));
+            Assert.Contains("Camera at (30.0, 0.0, 30.0)", Run("select Ann", "press Ann Follow pawn", "tick", "camera"));
         }
 
         [Fact]
