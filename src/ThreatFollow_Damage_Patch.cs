@@ -6,7 +6,6 @@
  */
 using HarmonyLib;
 using Verse;
-using FollowCam;
 using RimWorld;
 
 namespace FollowCam
